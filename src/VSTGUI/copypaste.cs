@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Runtime;
 using System.Runtime.InteropServices;
-using Valvavel.Windows.Framework;
+using System.Windows.Forms;
 using Valvavel.Device;
 using Valvavel.Device.Mx;
 using Valvavel.Comm;
@@ -31,6 +31,20 @@ unsafe partial class Module1
     /// Byte size of one program record, used to step from one program to the next.
     /// </summary>
     private const int ProgramRecordSize = 136;
+
+    /// <summary>
+    /// EffectBase.deviceState while a device is required and none is bound, and once one is.
+    /// </summary>
+    private const int DeviceMissingState = 5;
+    private const int DeviceBoundState = 1;
+
+    private const int AudioMasterAutomate = 0;
+    private const int AudioMasterIdle = 3;
+
+    /// <summary>
+    /// The knob mode last set through SetKnobMode.
+    /// </summary>
+    internal static int qj;
 
     [DllImport("msvcrt.dll", EntryPoint = "??2@YAPAXI@Z", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     public static extern void* @new(uint size);
@@ -425,6 +439,16 @@ unsafe partial class Module1
         return wl(e, e->guidParameters);
     }
 
+    /// <summary>
+    /// The inverse of GetGuidParameter: the four floats' 16 bytes back into the GUID.
+    /// </summary>
+    internal static ValueType wl(EffectBase* e, float* guidParameters)
+    {
+        byte[] bytes = new byte[16];
+        Marshal.Copy((IntPtr)guidParameters, bytes, 0, bytes.Length);
+        return new Guid(bytes);
+    }
+
     internal static Type GetWarningPaneType(MX300Effect* e)
     {
         return typeof(Mx300PluginWarningPane);
@@ -483,6 +507,20 @@ unsafe partial class Module1
         yh(&e->effect);
     }
 
+    internal static void yh(AudioEffect* e)
+    {
+        CallAudioMaster(e, AudioMasterIdle, 0, 0f);
+    }
+
+    private static void CallAudioMaster(AudioEffect* e, int opcode, int index, float opt)
+    {
+        if (e->audioMaster != null)
+        {
+            var audioMaster = (delegate* unmanaged[Cdecl]<AEffect*, int, int, IntPtr, void*, float, IntPtr>)e->audioMaster;
+            audioMaster(&e->cEffect, opcode, index, IntPtr.Zero, null, opt);
+        }
+    }
+
     internal static float GetGuidParameter(EffectBase* e, int offset)
     {
         // Only offsets 0 to 3 fit within the 16 bytes. The assert is dropped from release builds,
@@ -529,6 +567,16 @@ unsafe partial class Module1
         }
     }
 
+    internal static void ProgramChangedTimerElapsed(EffectBase* e, object state)
+    {
+        OnPresetDumpTimer(e, state);
+    }
+
+    internal static void ReceivePluginParamEvent(EffectBase* e, object sender, PluginParamEventArgs args)
+    {
+        CallAudioMaster(&e->effectX.effect, AudioMasterAutomate, args.Index, args.Value);
+    }
+
     internal static bool GetEffectName(EffectBase* e, sbyte* name)
     {
         GCHandle handle = GCHandle.FromIntPtr(e->effectName);
@@ -570,6 +618,43 @@ unsafe partial class Module1
         {
             wo(e);
         }
+    }
+
+    /// <summary>
+    /// Binds a unit: the one whose GUID the host restored, else the only one, else the one picked
+    /// in the selection dialog. With none attached, or the dialog cancelled, the state stays as it
+    /// is and the next poll asks again.
+    /// </summary>
+    internal static void wo(EffectBase* e)
+    {
+        PluginDeviceInfo[] units = HardwareUnit.GetAttachedUnits();
+        Guid savedGuid = (Guid)GetDeviceGuid(e);
+        int chosen = Array.FindIndex(units, pair => pair.PhysicalDeviceInfo.Guid == savedGuid);
+        if (chosen < 0 && units.Length == 1)
+        {
+            chosen = 0;
+        }
+        else if (chosen < 0 && units.Length > 1)
+        {
+            using (DeviceSelectionDialog dialog = new DeviceSelectionDialog(Array.ConvertAll(units, pair => pair.PhysicalDeviceInfo)))
+            {
+                if (dialog.ShowDialog() == DialogResult.OK)
+                {
+                    chosen = dialog.SelectedIndex;
+                }
+            }
+        }
+        if (chosen < 0)
+        {
+            return;
+        }
+        MX300Effect* effect = (MX300Effect*)e;
+        XDevice unit = new XDevice(units[chosen].PhysicalDeviceInfo, null);
+        PluginEditorModel model = CreateEditorModel(effect, new Mx300Device(unit, GetMessageHeader(effect)));
+        GCHandle modelHandle = GCHandle.FromIntPtr(e->editorModel);
+        modelHandle.Target = model;
+        model.ParamChanged += new ManagedEventProxy(e).EditorModelParamChanged;
+        e->deviceState = DeviceBoundState;
     }
 
     internal static void UnhandledException(object sender, UnhandledExceptionEventArgs args)
@@ -1056,8 +1141,8 @@ struct AudioEffectX
 }
 
 /// <summary>
-/// Offsets mirror the native object's layout in a 32-bit process, where IntPtr is 4 bytes. Moving a
-/// field or changing bitness breaks every read through this struct.
+/// Offsets mirror the native object's layout, with the IntPtr handles 8 bytes apart as a 64-bit
+/// process needs. Moving a field breaks every read through this struct.
 /// </summary>
 [StructLayout(LayoutKind.Explicit)]
 unsafe struct EffectBase
@@ -1078,10 +1163,10 @@ unsafe struct EffectBase
 	[FieldOffset(192)]
 	public IntPtr vendorString;
 
-	[FieldOffset(196)]
+	[FieldOffset(200)]
 	public IntPtr productString;
 
-	[FieldOffset(200)]
+	[FieldOffset(208)]
 	public IntPtr effectName;
 
 	[FieldOffset(216)]

@@ -1,0 +1,6 @@
+namespace Valvavel.Comm
+{
+	public enum FamilyID : byte
+	{
+	}
+}
