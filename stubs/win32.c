@@ -1,5 +1,6 @@
 /* Stand-in for the Windows DLLs whose functions Program calls: msvcrt's strncpy_s, kernel32's
    Sleep and GetTickCount, and gdi32's SetROP2. Program.dll.config maps each import here. */
+#include <errno.h>
 #include <string.h>
 #include <time.h>
 
@@ -34,7 +35,9 @@ int strncpy_s(char *destination, unsigned int destinationSize, const char *sourc
 void Sleep(unsigned int milliseconds)
 {
 	struct timespec delay = { milliseconds / 1000, (long)(milliseconds % 1000) * 1000000L };
-	nanosleep(&delay, NULL);
+	/* The runtime's signals cut a sleep short; sleep on for what is left. */
+	while (nanosleep(&delay, &delay) == -1 && errno == EINTR)
+		;
 }
 
 unsigned int GetTickCount(void)

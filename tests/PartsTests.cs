@@ -111,8 +111,7 @@ public unsafe class PartsTests
 		Assert.Equal(11, Module1.GetPresetBankCount());
 		using (Control pane = (Control)Activator.CreateInstance(Module1.GetWarningPaneType(null)))
 		{
-			Assert.Equal(1, pane.Controls.Count);
-			Assert.IsType<Label>(pane.Controls[0]);
+			Assert.IsType<Label>(Assert.Single(pane.Controls));
 		}
 	}
 
