@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Runtime;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Valvavel.Device;
@@ -547,7 +546,7 @@ unsafe partial class Module1
         // either way.
         if (modelHandle.Target != null)
         {
-            ((PluginEditorModel)modelHandle.Target).BeginPresetDump((string)null);
+            ((PluginEditorModel)modelHandle.Target).BeginPresetDump(null);
         }
         return true;
     }
@@ -614,7 +613,7 @@ unsafe partial class Module1
 
     internal static void PollDeviceState(EffectBase* e)
     {
-        if (e->deviceState == 5)
+        if (e->deviceState == DeviceMissingState)
         {
             wo(e);
         }
