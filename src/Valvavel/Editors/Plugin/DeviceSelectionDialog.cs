@@ -25,18 +25,18 @@ namespace Valvavel.Editors.Plugin
 
 		public DeviceSelectionDialog(PhysicalDeviceInfo[] deviceInfos)
 		{
-			bool flag = default(bool);
+			bool constructed = false;
 			try
 			{
 				InitializeComponent();
 				_deviceListBox.Items.AddRange(deviceInfos);
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
 				// If setup or adding items throws, the form is disposed before the exception
 				// leaves the constructor.
-				if (!flag)
+				if (!constructed)
 				{
 					base.Dispose(true);
 				}
@@ -45,10 +45,9 @@ namespace Valvavel.Editors.Plugin
 
 		private void DisposeComponents()
 		{
-			Container container = components;
-			if (container != null)
+			if (components != null)
 			{
-				((IDisposable)container).Dispose();
+				components.Dispose();
 			}
 		}
 
@@ -90,8 +89,7 @@ namespace Valvavel.Editors.Plugin
 			_promptLabel.TabIndex = 4;
 			_promptLabel.Text = "Multiple devices are available.  Please select one to bind to this plugin instance.";
 			AcceptButton = _okBtn;
-			SizeF val = new SizeF(6f, 13f);
-			AutoScaleDimensions = val;
+			AutoScaleDimensions = new SizeF(6f, 13f);
 			AutoScaleMode = AutoScaleMode.Font;
 			CancelButton = _cancelBtn;
 			ClientSize = new Size(244, 141);
