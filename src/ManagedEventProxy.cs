@@ -25,6 +25,6 @@ internal class ManagedEventProxy
 
 	public unsafe void ProgramChangedTimerElapsed(object state)
 	{
-		Module1.ProgramChangedTimerElapsed(_pReceiver, state);
+		Module1.OnPresetDumpTimer(_pReceiver, state);
 	}
 }

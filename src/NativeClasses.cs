@@ -566,11 +566,6 @@ unsafe partial class Module1
         }
     }
 
-    internal static void ProgramChangedTimerElapsed(EffectBase* e, object state)
-    {
-        OnPresetDumpTimer(e, state);
-    }
-
     internal static void ReceivePluginParamEvent(EffectBase* e, object sender, PluginParamEventArgs args)
     {
         CallAudioMaster(&e->effectX.effect, AudioMasterAutomate, args.Index, args.Value);
