@@ -433,7 +433,7 @@ unsafe partial class Module1
         return VstPlugCategory.kPlugCategEffect;
     }
 
-    internal static ValueType GetDeviceGuid(EffectBase* e)
+    internal static Guid GetDeviceGuid(EffectBase* e)
     {
         return wl(e, e->guidParameters);
     }
@@ -441,7 +441,7 @@ unsafe partial class Module1
     /// <summary>
     /// The inverse of GetGuidParameter: the four floats' 16 bytes back into the GUID.
     /// </summary>
-    internal static ValueType wl(EffectBase* e, float* guidParameters)
+    internal static Guid wl(EffectBase* e, float* guidParameters)
     {
         byte[] bytes = new byte[16];
         Marshal.Copy((IntPtr)guidParameters, bytes, 0, bytes.Length);
@@ -622,7 +622,7 @@ unsafe partial class Module1
     internal static void wo(EffectBase* e)
     {
         PluginDeviceInfo[] units = HardwareUnit.GetAttachedUnits();
-        Guid savedGuid = (Guid)GetDeviceGuid(e);
+        Guid savedGuid = GetDeviceGuid(e);
         int chosen = Array.FindIndex(units, pair => pair.PhysicalDeviceInfo.Guid == savedGuid);
         if (chosen < 0 && units.Length == 1)
         {
