@@ -907,12 +907,12 @@ unsafe partial class Module1
         return e->systemWindow != null;
     }
 
-    internal static int ControlModifierClicked(CControlListener* e, VSTGUI.CDrawContext* pContext, VSTGUI.CControl* pControl, int button)
+    internal static int ControlModifierClicked(CControlListener* e, CDrawContext* pContext, CControl* pControl, int button)
     {
         return 0;
     }
 
-    internal static void ValueChanged(EditorBase* e, VSTGUI.CDrawContext* context, VSTGUI.CControl* control)
+    internal static void ValueChanged(EditorBase* e, CDrawContext* context, CControl* control)
     {
     }
 
@@ -991,12 +991,12 @@ unsafe partial class Module1
         return GetTickCount();
     }
 
-    internal static void Remember(VSTGUI.CReferenceCounter* e)
+    internal static void Remember(CReferenceCounter* e)
     {
         e->_refCount = e->_refCount + 1;
     }
 
-    internal static void SetDrawMode(VSTGUI.CDrawContext* e, VSTGUI.CDrawMode mode)
+    internal static void SetDrawMode(CDrawContext* e, CDrawMode mode)
     {
         // SetROP2 is called only when the mode actually changes, so drawMode must always match
         // what was last applied to pSystemContext. Writing drawMode anywhere else would let the
@@ -1005,11 +1005,11 @@ unsafe partial class Module1
         {
             e->drawMode = mode;
             int rasterOperation;
-            if (mode == VSTGUI.CDrawMode.kOrMode)
+            if (mode == CDrawMode.kOrMode)
             {
                 rasterOperation = 15;
             }
-            else if (mode == VSTGUI.CDrawMode.kXorMode)
+            else if (mode == CDrawMode.kXorMode)
             {
                 rasterOperation = 10;
             }
@@ -1056,7 +1056,7 @@ unsafe struct AEffEditor
 	public AudioEffect* effect;
 
 	public void* systemWindow;
-};
+}
 
 [StructLayout(LayoutKind.Sequential)]
 struct ERect
